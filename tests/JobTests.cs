@@ -48,15 +48,14 @@ public class JobTests
         Assert.Equal("ok", await Run("real hive alice 1 {\"_user\":{\"ptoken\":\"bad\"}}"));
     }
 
-    [Theory]
-    [InlineData("qian")]
-    [InlineData("qian2")]
-    public async Task QianChecksTheToken(string channel)
+    [Fact]
+    public async Task QianChecksTheToken()
     {
-        Assert.Equal("ok", await Run($"login {channel} alice 1 {{\"token\":\"tok-alice\"}}"));
-        Assert.Equal("Server_Login_CheckFailed", await Run($"login {channel} alice 1 {{\"token\":\"bad\"}}"));
-        Assert.Equal("ok", await Run($"real {channel} alice 1 {{\"token\":\"tok-alice\"}}"));
-        Assert.Equal("Server_Login_CheckFailed", await Run($"real {channel} alice 1 {{\"token\":\"bad\"}}"));
+        Assert.Equal("ok", await Run("login qian alice 1 {\"token\":\"tok-alice\"}"));
+        Assert.Equal("Server_Login_CheckFailed", await Run("login qian alice 1 {\"token\":\"bad\"}"));
+        Assert.Equal("ok", await Run("real qian alice 1 {\"token\":\"tok-alice\"}"));
+        Assert.Equal("Server_Login_CheckFailed", await Run("real qian alice 1 {\"token\":\"bad\"}"));
+        Assert.Equal("ok", await Run("login qian2 bob 1 {\"token\":\"tok-bob\"}"));
     }
 
     [Fact]

@@ -79,7 +79,7 @@ namespace ETHotfix
             data.Set("userId", userId);
             data.Set("channelId", channelId);
             //验证user信息
-            string str = await HttpX.PostFormAsync(APP_URL_CHECKUSERINFO, data.ToHttpParam());
+            string str = await HttpX.PostFormAsync(APP_URL_CHECKREALUSER, data.ToHttpParam());
             if (string.IsNullOrEmpty(str) || str.Trim() != "1")
             {
                 Log.Info($"{userId}&{appId}&{channelId} {nameof(CheckLogin)}: {str}");

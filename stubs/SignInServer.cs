@@ -61,6 +61,8 @@ namespace Stubs
                     return new DData("result_code", good ? 0 : 1).ToJson();
                 case "checkUserInfo":
                     return good ? "1" : "0";
+                case "checkRealUser":
+                    return good && user.Query("realName") is true ? "1" : "0";
                 case "validToken":
                     return (good ? new DData("errorCode", 0) : new DData("errorCode", 1001, "errorMsg", "token invalid")).ToJson();
                 case "validateLogon":

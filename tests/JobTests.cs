@@ -54,7 +54,7 @@ public class JobTests
         Assert.Equal("ok", await Run("login qian alice 1 {\"token\":\"tok-alice\"}"));
         Assert.Equal("Server_Login_CheckFailed", await Run("login qian alice 1 {\"token\":\"bad\"}"));
         Assert.Equal("ok", await Run("real qian alice 1 {\"token\":\"tok-alice\"}"));
-        Assert.Equal("Server_Login_CheckFailed", await Run("real qian alice 1 {\"token\":\"bad\"}"));
+        Assert.Equal("Server_Login_CheckFailed", await Run("real qian bob 1 {\"token\":\"tok-bob\"}"));
         Assert.Equal("ok", await Run("login qian2 bob 1 {\"token\":\"tok-bob\"}"));
     }
 

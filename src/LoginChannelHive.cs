@@ -31,10 +31,10 @@ namespace ETHotfix
 			string userId = user.QueryString("userId");
 			string pToken = user.QueryString("ptoken");
 			int.TryParse(user.QueryString("appId"),out int appId);
-			StoreHive.s_Key2AppId.TryGetValue(appId,out string apppId); //转换后的appId
+			StoreHive.s_Key2AppId.TryGetValue(appId,out string hiveAppId); //转换后的appId
 			DData checkData = new DData();
 			checkData.Set("did", user.QueryString("did"));
-			checkData.Set("appid", apppId);
+			checkData.Set("appid", hiveAppId);
 			checkData.Set("player_id", user.QueryString("userId"));
 			//验证user信息&&拿server的auth_token
 			string str = await HttpH.PostJsonAsync(App.Options.IsTestMode ? APP_URL_CHECKUSER_SANDBOX : APP_URL_CHECKUSER_NORMAL, pToken, checkData.ToJson());

@@ -27,14 +27,14 @@ namespace ETHotfix
 
             string result = await HttpX.PostJosnAsync(APP_URL_CHECKUSERINFO, data);
             DData ret = DData.RestoreJson(result);
-            if (string.IsNullOrEmpty(result) || !ret.TryGetValue("msg", out var code_uname))
+            if (string.IsNullOrEmpty(result) || !ret.TryGetValue("msg", out var msg))
             {
                 Log.Info($"{nameof(Login)} fail: {data}\nwith result:{result}");
                 return new DData("msg", "Server_Login_CheckFailed");
             }
-            if(code_uname.ToString() !=  "ok")
+            if(msg.ToString() !=  "ok")
             {
-                Log.Info($"{nameof(Login)} fail: {data}\nwith result:{code_uname}");
+                Log.Info($"{nameof(Login)} fail: {data}\nwith result:{msg}");
                 return new DData("msg", "Server_Login_CheckFailed");
             }
             return ret;

@@ -18,18 +18,18 @@ namespace ETHotfix
             var timestamp = DateMgr.Game.GetMillisecond();
             var nonce = RadixHelper.UID(Math.Abs(RandomX.I.Next()) + 100L);
 
-            DData respSign = new DData();
-            respSign.Set("appId", APP_ID);
-            respSign.Set("nonce", nonce);
-            respSign.Set("signSeed", "appSecret");
-            respSign.Set("timestamp", timestamp);
-            respSign.Set("token", token);
-            respSign.Set("appSecret", APP_SECRET);
+            DData signParams = new DData();
+            signParams.Set("appId", APP_ID);
+            signParams.Set("nonce", nonce);
+            signParams.Set("signSeed", "appSecret");
+            signParams.Set("timestamp", timestamp);
+            signParams.Set("token", token);
+            signParams.Set("appSecret", APP_SECRET);
 
 
             DData data = new DData();
             data.Set("appId", APP_ID);
-            data.Set("signature", Security.MD5(respSign.ToHttpParam())) ;
+            data.Set("signature", Security.MD5(signParams.ToHttpParam())) ;
             data.Set("signType", "MD5");
             data.Set("timestamp", timestamp);
             data.Set("signSeed", "appSecret");    

@@ -26,7 +26,6 @@ namespace ETHotfix
 			}
 
 			DData user = args.QueryData("_user"); 
-            string token = args.QueryString("token");
 			string channelId = args.QueryString("channelId");
 			string userId = user.QueryString("userId");
 			string pToken = user.QueryString("ptoken");
@@ -76,11 +75,6 @@ namespace ETHotfix
                     return "Server_Login_OverTime";
                 }
             }
-
-            string token = args.QueryString("token");
-            string appId = args.QueryString("appId");
-            string userId = args.QueryString("userId");
-            string channelId = args.QueryString("channelId");
 
             DData user = args.QueryData("_user");
             return await LoginServerComponentSystem.SyncLocalAccount(SingleComponent<LoginServerComponent>.Instance, account, distId, user);

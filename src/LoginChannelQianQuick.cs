@@ -15,7 +15,6 @@ namespace ETHotfix
             string token = args.QueryString("token");
             string uid = args.QueryString("uid");
             string productCode = args.QueryString("product_code");
-            string channelCode = args.QueryString("channel_code");
 
             DData data = new DData();
             data.Set("token", token);

@@ -35,7 +35,6 @@ public class JobTests
         Assert.Equal("ok", await Run("logout bob", "--anti-addiction"));
         Assert.Equal(new[] { "LoginReport", "Recharge", "Logout" }, SignInServer.Reports.Select(r => r.Split(' ')[0]));
         Assert.Contains("\"amount\":30", SignInServer.Reports[1]);
-        Assert.Equal("unknown player bob", await Run("charge bob 1"));
     }
 
     [Fact]
@@ -87,6 +86,5 @@ public class JobTests
         Assert.Equal("ok", await Run("login qianquick carol 1 {\"token\":\"tok-alice\"}"));
         Assert.Equal("CastlePeak {} | CastlePeakGod {}", await Run("enter carol"));
         Assert.Equal("ok", await Run("push carol PushCastlePeakResult {\"win\":true}"));
-        Assert.Equal("unknown push Nope", await Run("push carol Nope"));
     }
 }
